@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Xml;
 using System.IO;
 using System.Configuration;
-using Component.Framework;
 
 namespace BrariVan.Utility.CodeGeneration
 {
@@ -24,6 +23,7 @@ namespace BrariVan.Utility.CodeGeneration
 		private const string ComponentFrameworkTemplateNameConfigKey = "ComponentFrameworkTemplateName";
 		private const string ComponentInterfaceTemplateNameConfigKey = "ComponentInterfaceTemplateName";
 		private const string CodesmithExecutableConfigKey = "CodeSmithExecutable";
+		private const string CodeSmithLocationConfigKey = "CodeSmithLocation";
         private const string ComponentExceptionTemplateNameConfigKey = "ComponentExceptionTemplateName";
 
 		#endregion
@@ -59,6 +59,11 @@ namespace BrariVan.Utility.CodeGeneration
 			if (CodesmithExecutable == null || "".Equals(CodesmithExecutable))
 			{
 				CodesmithExecutable = "CodeSmithConsole.exe";
+			}
+			String codeSmithLocation = ConfigurationManager.AppSettings[CodeSmithLocationConfigKey];
+			if (codeSmithLocation != null && !"".Equals(codeSmithLocation))
+			{
+				RelativeCodeSmithLocation = codeSmithLocation;
 			}
 		}
 		#endregion
@@ -218,7 +223,7 @@ namespace BrariVan.Utility.CodeGeneration
 					}
 					else if (inputLine.StartsWith("[" + daoMethodStr))
 					{
-						inputLine.Replace(" ", "");
+						inputLine = inputLine.Replace(" ", "");
 						Debug("DAOMethod: " + inputLine);
 						String[] daoMethodArray = inputLine.Split(new Char[] { '\"' });
 						if (daoMethodArray.Length < 6)
@@ -795,7 +800,7 @@ namespace BrariVan.Utility.CodeGeneration
 
 			if (tempFileLocation != null)
 			{
-				useOutputName = tempFileLocation + "\\" + outputName;
+				useOutputName = Path.Combine(tempFileLocation, outputName);
 			}
 
 			Console.WriteLine("-Generating " + useOutputName + " from " +
@@ -807,7 +812,7 @@ namespace BrariVan.Utility.CodeGeneration
 				String csLoc = CodesmithExecutable;
                 if (codeSmithLocation != null)
                 {
-                    csLoc = codeSmithLocation + "\\" + CodesmithExecutable; 
+                    csLoc = Path.Combine(codeSmithLocation, CodesmithExecutable);
                 }
                 else
                 {
