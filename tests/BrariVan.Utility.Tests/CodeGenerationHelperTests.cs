@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -126,8 +127,9 @@ namespace BrariVan.Business.Customer
 	}
 }
 ");
-			Assert.Equal("Core", helper.GetComponentLayer(helper.GetComponentXMLDocumentFromSourceFile(coreSource, "AuditImpl")));
-			Assert.Equal("AuditImpl", helper.GetRootProperty(helper.GetComponentXMLDocumentFromSourceFile(coreSource, "AuditImpl"), "ImplementationName"));
+			XmlDocument doc = helper.GetComponentXMLDocumentFromSourceFile(coreSource, "AuditImpl");
+			Assert.Equal("Core", helper.GetComponentLayer(doc));
+			Assert.Equal("AuditImpl", helper.GetRootProperty(doc, "ImplementationName"));
 
 			string unmarkedSource = WriteSource("Unmarked.cs", @"namespace BrariVan.Core.Audit
 {
@@ -174,8 +176,16 @@ namespace BrariVan.Business.Customer
 		public void GenerateComponentCallsWriteTheComponentsFiles()
 		{
 			helper.GetInitialComponentXMLDocument("Customer", "Service", "Business", "NONE", "BrariVan.Business.Customer").Save("Customer.xml");
-			string[] outputs = { "CustomerInterfaceGen.cs", "CustomerGen.cs", "CustomerFactory.cs", "CustomerImpl.cs", "ICustomerImpl.cs", "CustomerException.cs" };
-			foreach (string output in outputs)
+			Dictionary<string, string> declarations = new Dictionary<string, string>
+			{
+				{ "CustomerInterfaceGen.cs", "public interface ICustomer" },
+				{ "CustomerGen.cs", "public abstract partial class Customer" },
+				{ "CustomerFactory.cs", "public class CustomerFactory" },
+				{ "CustomerImpl.cs", "public class CustomerImpl" },
+				{ "ICustomerImpl.cs", "public interface ICustomerImpl" },
+				{ "CustomerException.cs", "public class CustomerException : Exception" },
+			};
+			foreach (string output in declarations.Keys)
 			{
 				File.Delete(output);
 			}
@@ -187,14 +197,12 @@ namespace BrariVan.Business.Customer
 			helper.GenerateComponentIImplStub("Customer", "Customer.xml");
 			helper.GenerateComponentException("Customer", "Customer.xml");
 
-			foreach (string output in outputs)
+			foreach (KeyValuePair<string, string> declaration in declarations)
 			{
-				string code = File.ReadAllText(output);
+				string code = File.ReadAllText(declaration.Key);
 				Assert.Contains("namespace BrariVan.Business.Customer", code);
-				Assert.Contains(Path.GetFileNameWithoutExtension(output).Replace("InterfaceGen", "").Replace("Gen", ""), code);
+				Assert.Contains(declaration.Value, code);
 			}
-			Assert.Contains("public interface ICustomer", File.ReadAllText("CustomerInterfaceGen.cs"));
-			Assert.Contains("public class CustomerException : Exception", File.ReadAllText("CustomerException.cs"));
 		}
 
 		[Fact]
