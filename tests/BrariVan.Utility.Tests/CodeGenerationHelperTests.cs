@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml;
 using BrariVan.Utility.CodeGeneration;
 using BrariVan.Utility.CodeGeneration.Example;
@@ -93,8 +95,11 @@ namespace BrariVan.Business.Customer
 		public abstract string GetName(int id, string region);
 		[ComponentMethodType(""hidden"")]
 		public abstract void Reset();
+		[ComponentMethodType(""hidden"")]
+		public virtual void Log() { }
 		[ComponentMethodType(""visible"")]
 		public abstract int Count();
+		public abstract void Audit();
 	}
 }
 ");
@@ -209,13 +214,27 @@ namespace BrariVan.Business.Customer
 		public void GenerateCodeWritesIntoTheTempFileLocation()
 		{
 			helper.GetInitialComponentXMLDocument("Invoice", "Service", "Business", "NONE", "BrariVan.Business.Invoice").Save("Invoice.xml");
-			string tempFileLocation = Path.Combine(Path.GetTempPath(), "BrariVanGenerated");
+			string tempFileLocation = Path.Combine(Path.GetTempPath(), "BrariVan Generated");
 			Directory.CreateDirectory(tempFileLocation);
 			File.Delete(Path.Combine(tempFileLocation, "InvoiceFactory.cs"));
 
 			helper.GenerateCode("Invoice.xml", "Templates/ComponentFactory.cst", "InvoiceFactory.cs", tempFileLocation, AppDomain.CurrentDomain.BaseDirectory);
 
 			Assert.Contains("public class InvoiceFactory", File.ReadAllText(Path.Combine(tempFileLocation, "InvoiceFactory.cs")));
+		}
+
+		[Fact]
+		public void GenerateCodeReadsAllOfTheGeneratorsErrors()
+		{
+			string codeSmithLocation = Path.Combine(Path.GetTempPath(), "NoisyCodeSmith");
+			Directory.CreateDirectory(codeSmithLocation);
+			string generator = Path.Combine(codeSmithLocation, "CodeSmithConsole.exe");
+			File.WriteAllText(generator, "#!/bin/sh\nyes error | head -n 20000 >&2\n");
+			Process.Start("chmod", "+x \"" + generator + "\"").WaitForExit();
+
+			Task generation = Task.Run(() => helper.GenerateCode("Invoice.xml", "Templates/ComponentFactory.cst", "InvoiceFactory.cs", null, codeSmithLocation));
+
+			Assert.True(generation.Wait(TimeSpan.FromSeconds(30)));
 		}
 
 		[Fact]

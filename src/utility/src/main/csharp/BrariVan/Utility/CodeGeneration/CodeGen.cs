@@ -294,14 +294,16 @@ namespace BrariVan.Utility.CodeGeneration
 					String componentMethodName = returnType + ":" + methodName + ":" + parms;
 					componentMethodNames.Add(componentMethodName);
 
+					String methodType = "NONE";
 					foreach (String cmtStr in componentMethodTypeAttributes)
 					{
 						if (cmtStr.StartsWith("ComponentMethodType"))
 						{
 							String[] cmtArray = cmtStr.Split(new Char[] { '=' });
-							componentMethodTypes.Add(cmtArray[1]);
+							methodType = cmtArray[1];
 						}
 					}
+					componentMethodTypes.Add(methodType);
 
 					// Clear all component attribute vars so we do not pick up possible
 					// 'wrong' sets of attributes for subsequent methods.
@@ -825,25 +827,25 @@ namespace BrariVan.Utility.CodeGeneration
 				startInfo.UseShellExecute = false;
 
 				startInfo.Arguments =
-						"/p:" +
-						xmlFileName + " /t:\"" +
-						templateName + "\" /out:" +
-						useOutputName + " /nologo";
+						"/p:\"" +
+						xmlFileName + "\" /t:\"" +
+						templateName + "\" /out:\"" +
+						useOutputName + "\" /nologo";
 
 				Console.WriteLine("DEBUG: " + csLoc + " " + startInfo.Arguments);
 				Process process = Process.Start(startInfo);
 
+				StringReader errorReader = new StringReader(process.StandardError.ReadToEnd());
 				do
 				{
 				} while (!process.HasExited);
 
-				StreamReader errorReader = process.StandardError;
 				DirectoryInfo errorFile = new DirectoryInfo(@"c:\temp");
 
-				if (!errorReader.EndOfStream && errorFile.Exists)
+				if (errorReader.Peek() != -1 && errorFile.Exists)
 				{
 					StreamWriter writer = new StreamWriter(@"c:\temp\GenerateCode.err");
-					while (!errorReader.EndOfStream)
+					while (errorReader.Peek() != -1)
 					{
 						writer.WriteLine(errorReader.ReadLine());
 					}
