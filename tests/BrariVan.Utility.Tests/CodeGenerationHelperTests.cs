@@ -86,9 +86,9 @@ namespace BrariVan.Business.Customer
 {
 	[ComponentName(""Customer"")]
 	[ComponentType(""Service"")]
-	[DAOMethod(""Customer"", ""CustomerDAO.GetName(Int32, String)"", ""cust"")]
-	[DAOMethod(""Customer"", ""CustomerDAO.Find(Nullable`1)"", ""cust"", ""Read"")]
-	[DAOMethod(""Order"", ""OrderDAO.Purge"", ""ord"")]
+	[DAOMethod(""Customer"", ""CustomerDAO.GetName(Int32, String)"", ""GetCustomerName"")]
+	[DAOMethod(""Customer"", ""CustomerDAO.Find(Nullable`1)"", ""FindCustomer"", ""Read"")]
+	[DAOMethod(""Order"", ""OrderDAO.Purge"", ""PurgeOrders"")]
 	public abstract partial class CustomerComponent
 	{
 		[ComponentMethodType(""visible"")]
@@ -115,9 +115,9 @@ namespace BrariVan.Business.Customer
 			Assert.Equal("int:Count:NONE|string:GetName:int id, string region", Strings(doc, "ComponentMethodNames"));
 			Assert.Equal("visible|visible", Strings(doc, "ComponentMethodTypes"));
 			Assert.Equal("Customer:Order", helper.GetRootProperty(doc, "BOMDomains"));
-			Assert.Equal("System.String:cust:System.Int32 id, System.String region:CustomerDAO.GetName:NONE"
-				+ "|System.String:cust:System.Int32? id:CustomerDAO.Find:Read"
-				+ "|void:ord::OrderDAO.Purge:NONE", Strings(doc, "GeneratedDAOMethods"));
+			Assert.Equal("System.String:FindCustomer:System.Int32? id:CustomerDAO.Find:Read"
+				+ "|System.String:GetCustomerName:System.Int32 id, System.String region:CustomerDAO.GetName:NONE"
+				+ "|void:PurgeOrders::OrderDAO.Purge:NONE", Strings(doc, "GeneratedDAOMethods"));
 		}
 
 		[Fact]

@@ -184,8 +184,8 @@ namespace BrariVan.Utility.CodeGeneration
 			ArrayList componentMethodTypeAttributes = new ArrayList();
 			// vectors for the DAO Methods Codesmith wants
 			ArrayList daoMethodList = new ArrayList();
-			ArrayList instAbbrList = new ArrayList();
-			ArrayList templateList = new ArrayList();
+			ArrayList generatedMethodNameList = new ArrayList();
+			ArrayList securableOperationsList = new ArrayList();
 			ArrayList bomDomainList = new ArrayList();
 
 			while (!sr.EndOfStream)
@@ -234,17 +234,17 @@ namespace BrariVan.Utility.CodeGeneration
 
 						String bomDomainName = daoMethodArray[1];
 						String methodStr = daoMethodArray[3];
-						String instAbbr = daoMethodArray[5];
-						String templateStr = "NONE";
+						String generatedMethodName = daoMethodArray[5];
+						String securableOperations = "NONE";
 						if (daoMethodArray.Length >= 8)
 						{
-							templateStr = daoMethodArray[7];
+							securableOperations = daoMethodArray[7];
 						}
-						Debug("DAOMethod: " + bomDomainName + ":" + methodStr + ":" + instAbbr + ":" + templateStr);
+						Debug("DAOMethod: " + bomDomainName + ":" + methodStr + ":" + generatedMethodName + ":" + securableOperations);
 
 						daoMethodList.Add(methodStr);
-						templateList.Add(templateStr);
-						instAbbrList.Add(instAbbr);
+						securableOperationsList.Add(securableOperations);
+						generatedMethodNameList.Add(generatedMethodName);
 						bomDomainList.Add(bomDomainName);
 					}
 				}
@@ -447,40 +447,40 @@ namespace BrariVan.Utility.CodeGeneration
 					{
 						Debug("methodStr = " + daoMethod);
                         string fullMethodSig = "";
-						string parm = (string)templateList[index];
-						String instAbbr = (string)instAbbrList[index];
+						string securableOperations = (string)securableOperationsList[index];
+						String generatedMethodName = (string)generatedMethodNameList[index];
 						string bomDomainName = (string)bomDomainList[index++];
 
-						String[] prq = daoMethod.Split(new char[] { '.' });
-						String classAbbr = "BrariVan.Core.DAO";
+						String[] daoMethodParts = daoMethod.Split(new char[] { '.' });
+						String daoTypeName = "BrariVan.Core.DAO";
 						if (!"".Equals(bomDomainName))
 						{
-							classAbbr = classAbbr + "."
+							daoTypeName = daoTypeName + "."
 								+ bomDomainName;
 						}
-						classAbbr = classAbbr + "." + prq[0];
+						daoTypeName = daoTypeName + "." + daoMethodParts[0];
 						if (primaryDAO == null)
                         {
 							Error("** Could not load DAO assembly but DAO methods were specified!");
 							System.Environment.Exit(1);
 						}
-						Type daoType = primaryDAO.GetType(classAbbr);
+						Type daoType = primaryDAO.GetType(daoTypeName);
 						if (daoType == null)
 						{
-                            Error("** Could not load DAO Type: " + classAbbr);
+                            Error("** Could not load DAO Type: " + daoTypeName);
 							System.Environment.Exit(1);
 						}
 
 						MethodInfo methodInfo = null;
-						string daoMethodName = prq[1];
-						string daoMethodString2 = daoMethod;
+						string daoMethodName = daoMethodParts[1];
+						string daoMethodNameWithoutParms = daoMethod;
 
 						if (daoMethodName.IndexOf('(') < 0)
 						{
 							Debug("No parms: " + daoMethodName);
 							try
 							{
-								methodInfo = daoType.GetMethod(prq[1]);
+								methodInfo = daoType.GetMethod(daoMethodParts[1]);
 
 							}
 							catch (Exception e)
@@ -495,7 +495,7 @@ namespace BrariVan.Utility.CodeGeneration
 						else
 						{
 							Debug("Must parse parms");
-							daoMethodString2 = daoMethodName.Substring(0, daoMethodName.IndexOf('('));
+							daoMethodNameWithoutParms = daoMethodName.Substring(0, daoMethodName.IndexOf('('));
 							fullMethodSig = daoMethod.Substring(0, daoMethod.IndexOf('('));
 							String parmStr = daoMethodName.Substring(
 								daoMethodName.IndexOf('(')).Trim();
@@ -505,7 +505,7 @@ namespace BrariVan.Utility.CodeGeneration
 							foreach (MethodInfo dmi in daoType.GetMethods())
 							{
 								Debug("\t\tmethod name = " + dmi.Name + " | " + dmi.GetParameters().Length);
-								if (dmi.Name.Equals(daoMethodString2))
+								if (dmi.Name.Equals(daoMethodNameWithoutParms))
 								{
 									if (parmsStr.Length == dmi.GetParameters().Length)
 									{
@@ -541,7 +541,7 @@ namespace BrariVan.Utility.CodeGeneration
 
                         XmlElement generatedDAOMethodString = doc.CreateElement("string");
 						generatedDAOMethodString.InnerText = string.Join(":",
-                                returnType, instAbbr, paramString, fullMethodSig, parm);
+                                returnType, generatedMethodName, paramString, fullMethodSig, securableOperations);
 
 						generatedDAOMethodsStringListElement.AppendChild(generatedDAOMethodString);
                     }
