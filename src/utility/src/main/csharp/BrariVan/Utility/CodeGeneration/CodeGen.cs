@@ -115,20 +115,20 @@ namespace BrariVan.Utility.CodeGeneration
 
 			XmlElement componentMethodNamesElement = doc.CreateElement("property");
 			componentMethodNamesElement.SetAttribute("name", "ComponentMethodNames");
-			XmlElement stringListElement = doc.CreateElement("stringList");
+			XmlElement componentMethodNamesStringListElement = doc.CreateElement("stringList");
 
 			XmlElement helloWorldElement = doc.CreateElement("string");
 			helloWorldElement.InnerText = "System.String:HelloWorld:NONE";
-			stringListElement.AppendChild(helloWorldElement);
-			componentMethodNamesElement.AppendChild(stringListElement);
+			componentMethodNamesStringListElement.AppendChild(helloWorldElement);
+			componentMethodNamesElement.AppendChild(componentMethodNamesStringListElement);
 
 			XmlElement componentMethodTypesElement = doc.CreateElement("property");
 			componentMethodTypesElement.SetAttribute("name", "ComponentMethodTypes");
-			XmlElement stringListElement2 = doc.CreateElement("stringList");
+			XmlElement componentMethodTypesStringListElement = doc.CreateElement("stringList");
 			XmlElement visibleElement = doc.CreateElement("string");
 			visibleElement.InnerText = "visible";
-			stringListElement2.AppendChild(visibleElement);
-			componentMethodTypesElement.AppendChild(stringListElement2);
+			componentMethodTypesStringListElement.AppendChild(visibleElement);
+			componentMethodTypesElement.AppendChild(componentMethodTypesStringListElement);
 
 			// stuff for BOMs
 			XmlElement bomDomainsElement = doc.CreateElement("property");
@@ -258,8 +258,8 @@ namespace BrariVan.Utility.CodeGeneration
 				}
 				else if (inputLine.StartsWith(nameSpaceStr))
 				{
-					String[] classArray = inputLine.Split(new Char[] { ' ' });
-					classNameSpace = classArray[1];
+					String[] nameSpaceArray = inputLine.Split(new Char[] { ' ' });
+					classNameSpace = nameSpaceArray[1];
 					continue;
 				}
 				else if (inputLine.StartsWith(usingStr))
@@ -408,12 +408,12 @@ namespace BrariVan.Utility.CodeGeneration
 				XmlElement bomDomainsElement = doc.CreateElement("property");
 				bomDomainsElement.SetAttribute("name", "BOMDomains");
 				String bomDomainsStr = "";
-				ArrayList bomDomainList2 = new ArrayList();
+				ArrayList distinctBomDomainList = new ArrayList();
 				foreach (string bomDomain in bomDomainList)
 				{
-					if (!bomDomainList2.Contains(bomDomain))
+					if (!distinctBomDomainList.Contains(bomDomain))
 					{
-						bomDomainList2.Add(bomDomain);
+						distinctBomDomainList.Add(bomDomain);
 						if (!"".Equals(bomDomainsStr))
 						{
 							bomDomainsStr += ":";
@@ -840,9 +840,9 @@ namespace BrariVan.Utility.CodeGeneration
 				{
 				} while (!process.HasExited);
 
-				DirectoryInfo errorFile = new DirectoryInfo(@"c:\temp");
+				DirectoryInfo errorDirectory = new DirectoryInfo(@"c:\temp");
 
-				if (errorReader.Peek() != -1 && errorFile.Exists)
+				if (errorReader.Peek() != -1 && errorDirectory.Exists)
 				{
 					StreamWriter writer = new StreamWriter(@"c:\temp\GenerateCode.err");
 					while (errorReader.Peek() != -1)
