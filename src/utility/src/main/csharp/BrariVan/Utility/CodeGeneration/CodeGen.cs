@@ -536,7 +536,7 @@ namespace BrariVan.Utility.CodeGeneration
 							System.Environment.Exit(1);
 						}
 
-						var paramString = string.Join(", ", methodInfo.GetParameters().ToList().Select(pi => GetParamType(pi.ParameterType.FullName) + " " + pi.Name));
+						var paramString = string.Join(", ", methodInfo.GetParameters().Select(pi => GetParamType(pi.ParameterType.FullName) + " " + pi.Name));
                         var returnType = methodInfo.ReturnType.Name.Equals("Void") ? "void" : methodInfo.ReturnType.FullName;
 
                         XmlElement generatedDAOMethodString = doc.CreateElement("string");
@@ -691,10 +691,8 @@ namespace BrariVan.Utility.CodeGeneration
 
 										string parms = "";
 										ParameterInfo[] parameters = methodInfo.GetParameters();
-										int parmCount = 0;
 										foreach (ParameterInfo parameter in parameters)
 										{
-											parmCount++;
 											if (!"".Equals(parms))
 											{
 												parms += ",";
